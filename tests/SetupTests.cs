@@ -6,8 +6,16 @@ using Xunit;
 
 namespace QuickBidSetup.Tests
 {
-  public class SetupTests
+  public class SetupTests : IDisposable
   {
+    // Each test gets its own folder for the temp folders it makes, deleted when the test ends.
+    private readonly string testFolder = Path.Combine( Path.GetTempPath(), Guid.NewGuid().ToString() );
+
+    public void Dispose()
+    {
+      Directory.Delete( testFolder, true );
+    }
+
     // Starts QuickBidSetup.exe under mono as a user does, with its own temp folder and the stubs on PATH.
     private static string[] RunSetup( string tmpDir, [CallerFilePath] string sourcePath = "" )
     {
@@ -27,9 +35,9 @@ namespace QuickBidSetup.Tests
       }
     }
 
-    private static string NewTempFolder( string name )
+    private string NewTempFolder( string name )
     {
-      return Directory.CreateDirectory( Path.Combine( Path.GetTempPath(), Guid.NewGuid().ToString(), name ) ).FullName;
+      return Directory.CreateDirectory( Path.Combine( testFolder, name ) ).FullName;
     }
 
     [Fact]
