@@ -8,12 +8,13 @@ namespace QuickBidSetup
 {
   class Program
   {
-    static void Main( string[] args )
+    static int Main( string[] args )
     {
       // The runtime installer is waited on before the package step starts, so the product installs
-      // only after the runtime installer has exited.
-      InstallRedist();
-      InstallQuickBid();
+      // only after the runtime installer has exited, and not at all when it could not be run.
+      if ( InstallRedist() != 0 )
+        return -1;
+      return InstallQuickBid();
     }
 
     private static int InstallRedist()
@@ -55,13 +56,15 @@ namespace QuickBidSetup
           // delete below never runs while it is in use.
           p.WaitForExit();
 
-          File.Delete( exePath );
-
           return 0;
         }
         catch ( Exception )
         {
-          return 0;
+          return -1;
+        }
+        finally
+        {
+          File.Delete( exePath );
         }
       }
 
@@ -95,7 +98,11 @@ namespace QuickBidSetup
         }
         catch ( Exception )
         {
-          return 0;
+          return -1;
+        }
+        finally
+        {
+          File.Delete( msiPath );
         }
       }
 
@@ -115,7 +122,7 @@ namespace QuickBidSetup
       p.OutputDataReceived += Process_OutputDataReceived;
       p.ErrorDataReceived += Process_ErrorDataReceived;
       p.WaitForExit();
-      return 0;
+      return p.ExitCode;
     }
 
     private static void Process_ErrorDataReceived( object sender, DataReceivedEventArgs args )

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace QuickBidSetup.Tests
@@ -16,8 +17,9 @@ namespace QuickBidSetup.Tests
       Directory.Delete( testFolder, true );
     }
 
-    // Starts QuickBidSetup.exe under mono as a user does, with its own temp folder and the stubs on PATH.
-    private static string[] RunSetup( string tmpDir, [CallerFilePath] string sourcePath = "" )
+    // Starts QuickBidSetup.exe under mono as a user does, with its own temp folder and the given folder,
+    // relative to tests/, first on PATH; returns its exit code.
+    private static int RunSetup( string tmpDir, string pathFolder, out string[] output, [CallerFilePath] string sourcePath = "" )
     {
       ProcessStartInfo startInfo = new ProcessStartInfo( "mono", "QuickBidSetup.exe" )
       {
@@ -26,12 +28,12 @@ namespace QuickBidSetup.Tests
         WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
       };
       startInfo.EnvironmentVariables[ "TMPDIR" ] = tmpDir;
-      startInfo.EnvironmentVariables[ "PATH" ] = Path.Combine( Path.GetDirectoryName( sourcePath ), "..", "stubs" ) + ":" + Environment.GetEnvironmentVariable( "PATH" );
+      startInfo.EnvironmentVariables[ "PATH" ] = Path.Combine( Path.GetDirectoryName( sourcePath ), pathFolder ) + ":" + Environment.GetEnvironmentVariable( "PATH" );
       using ( Process process = Process.Start( startInfo ) )
       {
-        string output = process.StandardOutput.ReadToEnd();
+        output = process.StandardOutput.ReadToEnd().Split( new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries );
         process.WaitForExit();
-        return output.Split( new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries );
+        return process.ExitCode;
       }
     }
 
@@ -44,7 +46,9 @@ namespace QuickBidSetup.Tests
     public void RuntimeInstallerRunsQuietlyAndIsDeleted()
     {
       string tmpDir = NewTempFolder( "tmp" );
-      Assert.Equal( "vcredist /q /norestart", RunSetup( tmpDir )[ 0 ] );
+      string[] output;
+      RunSetup( tmpDir, "../stubs", out output );
+      Assert.Equal( "vcredist /q /norestart", output[ 0 ] );
       Assert.Empty( Directory.GetFiles( tmpDir, "*.exe" ) );
     }
 
@@ -52,9 +56,23 @@ namespace QuickBidSetup.Tests
     public void PackageGoesToWindowsInstallerAfterTheRuntime()
     {
       string tmpDir = NewTempFolder( "temp folder" );
-      string[] output = RunSetup( tmpDir );
-      string msiPath = Assert.Single( Directory.GetFiles( tmpDir, "*.msi" ) );
-      Assert.Equal( new[] { "vcredist /q /norestart", "MsiExec /I " + msiPath }, output );
+      string[] output;
+      Assert.Equal( 0, RunSetup( tmpDir, "../stubs", out output ) );
+      Assert.Equal( 2, output.Length );
+      Assert.Equal( "vcredist /q /norestart", output[ 0 ] );
+      Assert.Matches( "^MsiExec /I " + Regex.Escape( tmpDir ) + "/[0-9a-f-]{36}\\.msi$", output[ 1 ] );
+      Assert.Empty( Directory.GetFiles( tmpDir, "*.msi" ) );
+    }
+
+    [Fact]
+    public void SetupFailsWhenWindowsInstallerFailsOrIsMissing()
+    {
+      string tmpDir = NewTempFolder( "tmp" );
+      string[] output;
+      Assert.NotEqual( 0, RunSetup( tmpDir, "FailingInstaller", out output ) );
+      // tests/ holds no MsiExec.exe, so starting Windows Installer throws.
+      Assert.NotEqual( 0, RunSetup( tmpDir, ".", out output ) );
+      Assert.Empty( Directory.GetFiles( tmpDir ) );
     }
   }
 }
