@@ -117,10 +117,13 @@ namespace QuickBidSetup
       {
         WindowStyle = ProcessWindowStyle.Hidden,
         FileName = "MsiExec.exe",
-        Arguments = command
+        Arguments = command,
+        UseShellExecute = false,
+        RedirectStandardError = true
       } );
       p.OutputDataReceived += Process_OutputDataReceived;
       p.ErrorDataReceived += Process_ErrorDataReceived;
+      p.BeginErrorReadLine();
       p.WaitForExit();
       return p.ExitCode;
     }
